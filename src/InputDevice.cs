@@ -114,6 +114,7 @@ public class InputDevice : MonoBehaviour {
 			GUI.color = m_longHighFPS < 30 ? Color.yellow : Color.white;
 			GUI.Label(new Rect(300, 70, 200,100),"30s: "+m_longHighFPS);
 		}
+		ObjectManager.DoGUI();
 
 		if (m_showTouchDebug) {
 			foreach (Touch touch in Input.touches) {

@@ -26,7 +26,7 @@ public class ParticleRecycler : MonoBehaviour {
 		}
 	}
 
-	public void event_DisableObject() {
+	public void DisableObject() {
 		m_emitter.ClearParticles();
 		m_emitter.emit = false;
 	}
@@ -34,7 +34,7 @@ public class ParticleRecycler : MonoBehaviour {
 	/// <summary>
 	/// Restarts the clock and fires a fresh burst when the pool reuses this object.
 	/// </summary>
-	public void event_RefreshObject() {
+	public void RefreshObject() {
 		m_emitter.emit = true;
 		m_birthTime = Time.time;
 		m_emitter.ClearParticles();

@@ -78,7 +78,7 @@ public class ScoreEvent : MonoBehaviour
         // Delete
         if (time > m_scaleDuration*2.0f + m_pauseDuration)
         {
-            // Goes back to the pool through the node; event_RefreshObject restarts the timer when
+            // Goes back to the pool through the node; RefreshObject restarts the timer when
             // it is reused.
             ObjectManager.DestroyObject(m_objectNode);
             return;
@@ -140,7 +140,7 @@ public class ScoreEvent : MonoBehaviour
         m_hasStarted = true;
     }   // Setup
 
-    public void event_RefreshObject()
+    public void RefreshObject()
     {
         // Restarts the animation with the values from the last Setup when the pool reuses the
         // object.
