@@ -100,7 +100,7 @@ public static class Program {
 		hud.m_vignetteTexture = Blank();
 
 		GameObject playerObject = Sprite(new GameObject("Player"), "Down", "Hidden", "Idle Down", "Idle Left", "Idle Right", "Idle Up", "Up", "Left", "Right");
-		playerObject.AddComponent<ObjectNode>().isActive = true;
+		((ObjectNode)playerObject.GetComponent(typeof(ObjectNode))).isActive = true;
 		GameObject shadow = new GameObject("Shadow");
 		shadow.transform.parent = playerObject.transform;
 		shadow.AddComponent<MeshFilter>().mesh = Quad();
@@ -124,8 +124,10 @@ public static class Program {
 	// Blank placeholder art: a quad mesh, a blank texture and one-frame strands.
 	static GameObject Sprite(GameObject go, params string[] strands) {
 		go.AddComponent<MeshFilter>().mesh = Quad();
-		go.AddComponent<MeshRenderer>().sharedMaterial = new Material();
-		((MeshRenderer)go.GetComponent(typeof(MeshRenderer))).sharedMaterial.mainTexture = Blank();
+		Material material = new Material();
+		material.mainTexture = Blank();
+		go.AddComponent<MeshRenderer>().sharedMaterial = material;
+		go.AddComponent<ObjectNode>();
 		SpriteAnimator animator = go.AddComponent<SpriteAnimator>();
 		animator.m_animations = new AnimationStrand[strands.Length];
 		for (int i = 0; i < strands.Length; ++i) {
@@ -135,7 +137,6 @@ public static class Program {
 			animator.m_animations[i].duration = 0.5f;
 			animator.m_animations[i].loop = true;
 		}
-		if (go.GetComponent(typeof(ObjectNode)) == null && strands[0] != "Down") go.AddComponent<ObjectNode>();
 		return go;
 	}
 
