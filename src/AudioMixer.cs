@@ -26,6 +26,10 @@ public class AudioMixer : MonoBehaviour {
 		useGUILayout = false;
 	}
 	private void Start () {
+		// GetInstance may already have started this mixer.
+		if (s_instance == this) {
+			return;
+		}
 		// Scales every voice so the loudest becomes 1.0; if all volumes are zero this divides by
 		// zero.
 		float maxVolumeMod = 0;
@@ -61,6 +65,9 @@ public class AudioMixer : MonoBehaviour {
 				} else {
 					m_duckActive = false;
 				}
+			} else {
+				// Holds full ducking from the end of the attack until the duck duration ends.
+				m_duckPercent = 1;
 			}
 
 			for (int i=0; i<m_voices.Length; ++i) {
@@ -103,7 +110,11 @@ public class AudioMixer : MonoBehaviour {
 
 	protected static AudioMixer GetInstance() {
 		if (!s_instance) {
-			s_instance = (AudioMixer)FindObjectOfType(typeof(AudioMixer));
+			// A mixer found before its own Start is started here; Start sets s_instance last.
+			AudioMixer mixer = (AudioMixer)FindObjectOfType(typeof(AudioMixer));
+			if (mixer) {
+				mixer.Start();
+			}
 		}
 		return s_instance;
 	}

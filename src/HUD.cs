@@ -70,6 +70,8 @@ public class HUD : MonoBehaviour
             if((int)(Time.time * 3.0f) % 2 == 0)
                 GUI.Label(m_messageRect, m_message);
         }
+        // Later GUI, such as the debug overlays, is drawn in screen pixels.
+        GUI.matrix = Matrix4x4.identity;
     }
 
     public void Message(string message)

@@ -62,8 +62,8 @@ public class ObjectManager : MonoBehaviour {
 				// delete preallocated pointers
 				foreach (GameObject instanceGo in m_preallocatedInstances) {
 					ObjectNode instance = (ObjectNode)instanceGo.GetComponent(typeof(ObjectNode));
-					// Marked active first because DestroyObject logs an error for nodes that are
-					// already inactive.
+					// Marked active first because DestroyObject logs an error for, and skips, nodes
+					// that are already inactive.
 					instance.isActive = true;
 					DestroyObject(instance);
 				}
@@ -143,6 +143,8 @@ public class ObjectManager : MonoBehaviour {
 		}
 		if (!target.isActive) {
 			Debug.LogError("Tried to destroy "+target.gameObject.name+" but it has already been destroyed!");
+			Profiler.EndSample();
+			return;
 		}
 
 		// Parks the object off-screen under the manager before it is disabled.

@@ -185,6 +185,9 @@ public class Player : MonoBehaviour
         // The direction is taken from the anchor to the touch: the player on screen, the last
         // touch for a virtual stick, or the screen centre.
         Vector2 delta = (Vector2)position - anchor;
+        // A touch on its anchor, such as a fresh or unmoved virtual-stick touch, gives no direction.
+        if(delta.x == 0.0f && delta.y == 0.0f)
+            return;
 
         // Re-anchoring on every touch makes each drag step relative to the previous touch, not the
         // first.

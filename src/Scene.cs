@@ -131,11 +131,12 @@ public class Scene : MonoBehaviour
                 {
                     // Countdown
                     m_time -= Time.deltaTime;
-                    // Death is requested once; the break skips spawning on the frame the timer
-                    // runs out.
+                    // Death is requested once, while no request is pending; the break skips
+                    // spawning once the timer has run out.
                     if (m_time <= 0.0f)
                     {
-                        RequestState(SceneState.Death);
+                        if (m_targetState == SceneState.None)
+                            RequestState(SceneState.Death);
                         break;
                     }
 
@@ -176,7 +177,7 @@ public class Scene : MonoBehaviour
             case SceneState.Death:
                 // Measured from when Death was entered, so the death pause includes its own
                 // fade-in.
-                if (Time.time - m_stateEnterTime >= m_deathStateDuration)
+                if (m_targetState == SceneState.None && Time.time - m_stateEnterTime >= m_deathStateDuration)
                 {
                     RequestState(SceneState.GameOver);
                 }
@@ -370,8 +371,8 @@ public class Scene : MonoBehaviour
 
         // Random clustered: Start by generating a batch of clustered walls, then random single walls
 
-        // Number of clusters (at least one cluster)
-        int numClusters = Mathf.Max(1, (int)(numWalls * Mathf.Clamp(1.0f-m_mapClusterFactor, 0.0f, 1.0f)));
+        // Number of clusters (at least one cluster, unless there are no walls)
+        int numClusters = Mathf.Min(numWalls, Mathf.Max(1, (int)(numWalls * Mathf.Clamp(1.0f-m_mapClusterFactor, 0.0f, 1.0f))));
 
         // Generate tight clusters of walls
         for (int i=0; i<numClusters; i++)

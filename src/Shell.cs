@@ -127,10 +127,10 @@ public class Shell : MonoBehaviour
                     GUI.color = Color.white;
 
                     // Buttons are live during the first second, at full presence, or while the
-                    // fade override is on.
+                    // fade override is on, and act only while no request is pending.
                     if (m_overrideTitleFade || Time.time - m_stateEnterTime < 1.0f || m_shellPresence >= 1.0f)
                     {
-                        if (GUI.Button(m_playButtonRect, "PLAY") || Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.P))
+                        if ((GUI.Button(m_playButtonRect, "PLAY") || Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.P)) && m_targetState == ShellState.None)
                         {
                             AudioMixer.PlaySound("GUI Button");
 
@@ -140,7 +140,7 @@ public class Shell : MonoBehaviour
                             m_scene.RequestState(SceneState.Loading);
                         }
 
-                        if (GUI.Button(m_aboutButtonRect, "ABOUT") || Input.GetKeyDown(KeyCode.F1) || Input.GetKeyDown(KeyCode.A))
+                        if ((GUI.Button(m_aboutButtonRect, "ABOUT") || Input.GetKeyDown(KeyCode.F1) || Input.GetKeyDown(KeyCode.A)) && m_targetState == ShellState.None)
                         {
                             // Clears any map left from a game that was quit, so it does not show
                             // behind the about text.

@@ -125,8 +125,8 @@ public class SpriteAnimator : MonoBehaviour
 	{
 		m_flipHorizontal = tf;
 		// Reapplies the current frame so the flip shows at once, which also restarts that frame's
-		// timer.
-		SetFrame(m_animFrame);
+		// timer; with no strand set yet, the next SetAnimation applies it.
+		if (m_currentStrand != null) SetFrame(m_animFrame);
 	}
 
 	public void SetFrame(int index)

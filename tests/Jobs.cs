@@ -157,6 +157,12 @@ public class Jobs {
 		Play.Press(KeyCode.Q);
 		Engine.Frame();
 		Assert.Contains("[PLAY] [ABOUT]", Play.Text);
+		Play.Scene.m_transitionTime = 0.5f;
+		Play.Press(KeyCode.Return);
+		Play.Seconds(1.5f);
+		Play.Set(Play.Scene, "m_time", 0.05f);
+		Play.Seconds(3.5f);
+		Assert.Contains("GAME OVER", Play.Text);
 	}
 
 	[Fact]
@@ -171,9 +177,11 @@ public class Jobs {
 
 	[Fact]
 	public void PlaySoundPlaysTheNamedVoiceAndWarnsOfAnUnknownOne() {
-		Play.Title();
+		Play.NewScene();
 		AudioMixer.PlaySound("Level Up");
 		Assert.Equal(1, Play.Count("Sound: Level Up"));
+		Play.Seconds(3);
+		Assert.Equal(6, Play.Find<AudioMixer>().gameObject.GetComponentsInChildren<AudioSource>().Length);
 		int lines = Engine.Log.Count;
 		AudioMixer.PlaySound("Applause");
 		Assert.Equal("Warning: AudioMixer.PlaySound: Couldn't find sound 'Applause'", Engine.Log.Last());
@@ -218,6 +226,7 @@ public class Jobs {
 		animator.m_animations = new AnimationStrand[] { Strand("Walk", true), Strand("Once", false) };
 		Mesh mesh = ((MeshFilter)player.GetComponent(typeof(MeshFilter))).mesh;
 		Mesh shadow = ((MeshFilter)player.transform.Find("Shadow").GetComponent(typeof(MeshFilter))).mesh;
+		Play.Set(animator, "m_currentStrand", null);
 		animator.SetFlipHorizontal(false);
 		animator.SetAnimation("Walk");
 		Assert.Equal(new Vector2(0, 0), mesh.uv[0]);
@@ -270,6 +279,7 @@ public class Jobs {
 		scene.m_useDebug = true;
 		Play.Click(100, 678);
 		Assert.Contains("[Regenerate] Coverage: 0.5 Clustering: 0.7", Play.Text);
+		Play.Click(0, 678);
 		Play.Set(scene, "m_time", 10.0f);
 		Play.Click(100, 743);
 		Play.Seconds(0.2f);

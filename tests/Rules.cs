@@ -69,6 +69,7 @@ public class Rules {
 
 		ObjectManager.DestroyObject(a);
 		Assert.Equal("Error: Tried to destroy ScoreEvent but it has already been destroyed!", Engine.Log[Engine.Log.Count - 1]);
+		Assert.NotSame(Node(ObjectManager.InstantiateObject(prefab, Vector3.zero, Quaternion.identity)), Node(ObjectManager.InstantiateObject(prefab, Vector3.zero, Quaternion.identity)));
 		ObjectManager.DestroyObject(b.transform);
 		Assert.Equal("Error: Can't destroy object with type UnityEngine.Transform, must send a GameObject or ObjectNode", Engine.Log.Last());
 		ObjectManager.DestroyObject(new GameObject("Loose"));
@@ -117,6 +118,10 @@ public class Rules {
 		Assert.InRange(channels[0].volume, 0.4f, 0.55f);
 		Play.Seconds(0.5f);
 		Assert.Equal(1, channels[0].volume);
+		Play.Find<AudioMixer>().m_duckingAttack = 0;
+		AudioMixer.Duck(0.5f);
+		Engine.Frame();
+		Assert.Equal(0.3f, channels[0].volume);
 	}
 
 	[Fact]
@@ -156,6 +161,8 @@ public class Rules {
 		int shown = 0;
 		for (int i = 0; i < 60; ++i, Engine.Frame()) shown += Play.Text.Contains("HELLO") ? 1 : 0;
 		Assert.InRange(shown, 25, 35);
+		// One frame past the two seconds, clear of the clock's rounding.
+		Engine.Frame();
 		Assert.DoesNotContain("HELLO", Play.Text);
 	}
 
@@ -184,8 +191,8 @@ public class Rules {
 		Touch("OnTouchStart", 512 - 100, 384 - 50, new Vector3(5, 6, -1));
 		Touch("OnTouchStart", 512 + 50, 384 - 100, new Vector3(5, 5, -1));
 		settings.UseVirtualStick = true;
-		Touch("OnTouchStart", 100, 100, new Vector3(6, 5, -1));
-		Touch("OnTouchDrag", 90, 200, new Vector3(6, 6, -1));
+		Touch("OnTouchStart", 100, 100, new Vector3(5, 5, -1));
+		Touch("OnTouchDrag", 90, 200, new Vector3(5, 6, -1));
 	}
 
 	static void Touch(string message, float x, float y, Vector3 expected) {

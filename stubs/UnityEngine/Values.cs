@@ -58,7 +58,7 @@ namespace UnityEngine {
 		internal Vector3 m_translation;
 		internal Vector3 m_scale;
 
-		internal static Matrix4x4 identity { get { return TRS(Vector3.zero, Quaternion.identity, Vector3.one); } }
+		public static Matrix4x4 identity { get { return TRS(Vector3.zero, Quaternion.identity, Vector3.one); } }
 
 		public static Matrix4x4 TRS(Vector3 position, Quaternion rotation, Vector3 scale) {
 			Matrix4x4 matrix = new Matrix4x4();
