@@ -48,8 +48,8 @@ public class InputDevice : MonoBehaviour {
 
 	// fps data
 	protected int m_averageFPS;
-	protected int m_shortHighFPS;
-	protected int m_longHighFPS;
+	protected int m_shortLowFPS;
+	protected int m_longLowFPS;
 	protected float m_lastShortFPSReset;
 	protected float m_lastLongFPSReset;
 
@@ -68,8 +68,8 @@ public class InputDevice : MonoBehaviour {
 		if (m_showTouchDebug) {
 			foreach (Touch touch in Input.touches) {
 				RaycastHit hit;
-				Ray ray1 = Camera.main.ScreenPointToRay(touch.position);
-				if (Physics.SphereCast(ray1, m_touchRadius, out hit, 100)) {
+				Ray ray = Camera.main.ScreenPointToRay(touch.position);
+				if (Physics.SphereCast(ray, m_touchRadius, out hit, 100)) {
 					Gizmos.color = Color.green;
 					Gizmos.DrawWireSphere(hit.point, m_touchRadius);
 				}
@@ -92,27 +92,26 @@ public class InputDevice : MonoBehaviour {
 			// Running average that halves the weight of older values each update, not a true mean.
 			m_averageFPS = (m_averageFPS + fps) / 2;
 			if (Time.time - m_lastShortFPSReset >= 5) {
-				m_shortHighFPS = fps;
+				m_shortLowFPS = fps;
 				m_lastShortFPSReset = Time.time;
 			} else {
-				// Despite the name this keeps the lowest FPS seen in the window, which resets
-				// every 5 seconds.
-				m_shortHighFPS = Mathf.Min(fps, m_shortHighFPS);
+				// Keeps the lowest FPS seen in the window, which resets every 5 seconds.
+				m_shortLowFPS = Mathf.Min(fps, m_shortLowFPS);
 			}
 			if (Time.time - m_lastLongFPSReset >= 30) {
-				m_longHighFPS = fps;
+				m_longLowFPS = fps;
 				m_lastLongFPSReset = Time.time;
 			} else {
-				m_longHighFPS = Mathf.Min(fps, m_longHighFPS);
+				m_longLowFPS = Mathf.Min(fps, m_longLowFPS);
 			}
 			GUI.color = fps < 30 ? Color.yellow : Color.white;
 			GUI.Label(new Rect(0,70,200,100),"FPS: "+fps);
 			GUI.color = m_averageFPS < 30 ? Color.yellow : Color.white;
 			GUI.Label(new Rect(100, 70, 200,100),"AVG: "+m_averageFPS);
-			GUI.color = m_shortHighFPS < 30 ? Color.yellow : Color.white;
-			GUI.Label(new Rect(200, 70, 200,100),"5s: "+m_shortHighFPS);
-			GUI.color = m_longHighFPS < 30 ? Color.yellow : Color.white;
-			GUI.Label(new Rect(300, 70, 200,100),"30s: "+m_longHighFPS);
+			GUI.color = m_shortLowFPS < 30 ? Color.yellow : Color.white;
+			GUI.Label(new Rect(200, 70, 200,100),"5s: "+m_shortLowFPS);
+			GUI.color = m_longLowFPS < 30 ? Color.yellow : Color.white;
+			GUI.Label(new Rect(300, 70, 200,100),"30s: "+m_longLowFPS);
 		}
 		ObjectManager.DoGUI();
 
