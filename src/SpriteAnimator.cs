@@ -87,8 +87,8 @@ public class SpriteAnimator : MonoBehaviour
 		Texture tex = m_meshRenderer.sharedMaterial.mainTexture;
 		// Unlike SetFrame this returns the bottom-left corner with a positive height; frame is not
 		// range-checked.
-		Vector2 pos = new Vector2((float)m_animations[index].frames[frame].x / (float)tex.width, 1.0f - ((float)m_animations[index].frames[frame].y + (float)m_animations[index].frames[frame].height) / (float)tex.height);
-		Vector2 wh = new Vector2((float)m_animations[index].frames[frame].width / (float)tex.width, (float)m_animations[index].frames[frame].height / (float)tex.height);
+		Vector2 pos = new Vector2(m_animations[index].frames[frame].x / tex.width, 1.0f - (m_animations[index].frames[frame].y + m_animations[index].frames[frame].height) / tex.height);
+		Vector2 wh = new Vector2(m_animations[index].frames[frame].width / tex.width, m_animations[index].frames[frame].height / tex.height);
 		return new Rect(pos.x, pos.y, wh.x, wh.y);
 	}
 
@@ -147,8 +147,8 @@ public class SpriteAnimator : MonoBehaviour
 		Texture tex = m_meshRenderer.sharedMaterial.mainTexture;
 		// Frame rects are in pixels measured from the top-left, while UVs start at the
 		// bottom-left, so y is inverted and the height is negative.
-		Vector2 pos = new Vector2((float)m_currentStrand.frames[m_animFrame].x / (float)tex.width, 1.0f - (float)m_currentStrand.frames[m_animFrame].y / (float)tex.height);
-		Vector2 wh = new Vector2((float)m_currentStrand.frames[m_animFrame].width / (float)tex.width, -((float)m_currentStrand.frames[m_animFrame].height / (float)tex.height));
+		Vector2 pos = new Vector2(m_currentStrand.frames[m_animFrame].x / tex.width, 1.0f - m_currentStrand.frames[m_animFrame].y / tex.height);
+		Vector2 wh = new Vector2(m_currentStrand.frames[m_animFrame].width / tex.width, -(m_currentStrand.frames[m_animFrame].height / tex.height));
 		// Flipping swaps the left and right UV columns; vertices 0 and 2 take the left edge
 		// unflipped and the right edge when flipped.
 		if (m_flipHorizontal)
